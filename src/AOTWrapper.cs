@@ -273,7 +273,7 @@ namespace BelneLia.AspenOperatorTraining.ServiceWrapper
 
         public string CloseRuntimeProject(Guid clientid, string projectname)
         {
-            var result = Run(clientid, projectname, p => { p.Sim.Stop(); p.HistoryFile = null; return "OK"; });
+            var result = Run(clientid, projectname, p => { p.Sim.Stop(); return "OK"; });
             lock (projects)
             {
                 projects.Remove(projectname);

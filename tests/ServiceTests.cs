@@ -196,10 +196,11 @@ public class ServiceTests
     [Fact]
     public void RunsSequences()
     {
-        Write("Sequences/s.seq", "1,A,7\n10000,B,3\n");
+        Write("Sequences/s.seq", "1,A,7\n50,B,3\n");
         Assert.Equal("[\"s.seq\"]", w.GetSequencersFromProjectName(id, p));
-        w.StartSequence(id, p, "s.seq");
         Run(30);
+        w.StartSequence(id, p, "s.seq");
+        Run(60);
         Assert.Equal("{\"A\":7.0,\"B\":5.0}", Values());
         Assert.Equal("File not found: t.seq", w.StartSequence(id, p, "t.seq"));
         Write("Sequences/t.seq", "1,X,1\n");
