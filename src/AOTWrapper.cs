@@ -50,7 +50,7 @@ namespace BelneLia.AspenOperatorTraining.ServiceWrapper
             return result;
         }
 
-        // Finds the open project and runs the action under its lock; an error becomes the answer.
+        // Finds the open project and runs the action under its lock, then drops stale acknowledgements; an error becomes the answer.
         private string Run(Guid clientid, string projectname, Func<Project, string> action, [CallerMemberName] string name = null)
         {
             Project p;
@@ -66,7 +66,9 @@ namespace BelneLia.AspenOperatorTraining.ServiceWrapper
             {
                 try
                 {
-                    return Log(clientid, name, projectname, action(p));
+                    var result = action(p);
+                    Check(p);
+                    return Log(clientid, name, projectname, result);
                 }
                 catch (Exception e)
                 {
@@ -242,7 +244,6 @@ namespace BelneLia.AspenOperatorTraining.ServiceWrapper
                     return "Bad value: " + tagValue;
                 }
                 p.Sim.Tags[tagID].Value = value;
-                Check(p);
                 lock (clients)
                 {
                     if (clients.ContainsKey(clientid) && clients[clientid])
@@ -311,7 +312,6 @@ namespace BelneLia.AspenOperatorTraining.ServiceWrapper
             return Run(clientid, projectname, p =>
             {
                 p.Sim.Restore(string.Join("\n", Read(Path.Combine(p.Folder, "Snapshots", filename)).Skip(1)));
-                Check(p);
                 return "OK";
             });
         }
@@ -369,7 +369,6 @@ namespace BelneLia.AspenOperatorTraining.ServiceWrapper
                 p.Steps = Steps(p, sequencefilename, 0);
                 p.Sim.Load(Path.Combine(p.Folder, "Tags.csv"));
                 p.NextSnapshot = 60;
-                Check(p);
                 return "OK";
             });
         }
