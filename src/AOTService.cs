@@ -19,10 +19,10 @@ namespace BelneLia.AspenOperatorTraining.Service
             {
                 serviceHost.Close();
             }
-            serviceHost = new ServiceHost(typeof(AOTConnectService));
-            serviceHost.Open();
             AOTConnectService.Wrapper = new AOTWrapper();
             AOTConnectService.Wrapper.Initialize();
+            serviceHost = new ServiceHost(typeof(AOTConnectService));
+            serviceHost.Open();
 
             // Start OWIN host 
             AOTServicePushPump.Initializer("http://*:11080");
